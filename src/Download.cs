@@ -172,40 +172,7 @@ namespace Internet_Update
             try
             {
                 List<Download> downloads = GetDownloads();
-                int num = 0;
-                List<Thread> list2 = new List<Thread>();
-                foreach (Download item in downloads)
-                {
-                    num++;
-                    Thread thread = new Thread(delegate ()
-                    {
-                        item.RemoteSize(false);
-                    });
-                    list2.Add(thread);
-                    thread.IsBackground = true;
-                    thread.Start();
-                }
-                foreach (Thread thread2 in list2)
-                {
-                    thread2.Join();
-                }
-                bool flag = false;
-                foreach (Download download2 in downloads)
-                {
-                    try
-                    {
-                        if ((download2.LocalSize(false) <= 0) || ((download2.RemoteSize(false) != download2.LocalSize(false)) && (download2.RemoteSize(false) > 0)))
-                        {
-                            download2.Message = "در انتظار برای دانلود";
-                            download2.StatusImage = Internet_Update.Properties.Resources.pending.ToBitmap();
-                            flag = true;
-                        }
-                    }
-                    catch
-                    {
-                    }
-                }
-                if (flag)
+                if (MarkPending(downloads))
                 {
                     new DownloadList { Downloads = downloads.Where(w => w.Message != null).ToList(), TopMost = false }.ShowDialog();
                 }
@@ -213,6 +180,44 @@ namespace Internet_Update
             catch
             {
             }
+        }
+
+        internal static bool MarkPending(List<Download> downloads)
+        {
+            int num = 0;
+            List<Thread> list2 = new List<Thread>();
+            foreach (Download item in downloads)
+            {
+                num++;
+                Thread thread = new Thread(delegate ()
+                {
+                    item.RemoteSize(false);
+                });
+                list2.Add(thread);
+                thread.IsBackground = true;
+                thread.Start();
+            }
+            foreach (Thread thread2 in list2)
+            {
+                thread2.Join();
+            }
+            bool flag = false;
+            foreach (Download download2 in downloads)
+            {
+                try
+                {
+                    if ((download2.LocalSize(false) <= 0) || ((download2.RemoteSize(false) != download2.LocalSize(false)) && (download2.RemoteSize(false) > 0)))
+                    {
+                        download2.Message = "در انتظار برای دانلود";
+                        download2.StatusImage = Internet_Update.Properties.Resources.pending.ToBitmap();
+                        flag = true;
+                    }
+                }
+                catch
+                {
+                }
+            }
+            return flag;
         }
 
         public System.Drawing.Image StatusImage { get; set; }

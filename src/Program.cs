@@ -219,7 +219,7 @@ namespace Internet_Update
             // Opens the registry key for the .NET Framework entry. 
             try
             {
-                RegistryKey localKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey localKey = Registry.LocalMachine;
                 using (RegistryKey ndpKey = localKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
 
                 {
