@@ -53,7 +53,12 @@ namespace Internet_Update
                 {
                     FileManagment lastVersionInfo = new RahAmoozSerial().File_LastVersions(program);
                     string fileName = Path.GetFileName(lastVersionInfo.FileName);
-                    if (string.IsNullOrEmpty(fileName) || !File.Exists(Path.Combine(Application.StartupPath, fileName)) || LocalFileVersionInt(fileName) >= lastVersionInfo.Version)
+                    if (string.IsNullOrEmpty(fileName))
+                    {
+                        continue;
+                    }
+                    string path = Path.Combine(Application.StartupPath, fileName);
+                    if (!File.Exists(path) || LocalFileVersionInt(fileName) >= lastVersionInfo.Version)
                     {
                         continue;
                     }
@@ -69,7 +74,6 @@ namespace Internet_Update
                     {
                         myWebClient.DownloadFile(lastVersionInfo.FullURL, tempPath);
                     }
-                    string path = Path.Combine(Application.StartupPath, fileName);
                     File.Delete(path);
                     File.Move(tempPath, path);
                     report += fileName + " به آخرین نسخه به روز شد.\r\n";

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -22,7 +21,6 @@ namespace Internet_Update.Tests
         static void Main(string[] args)
         {
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version", args[1]);
-            TextRenderer.MeasureText("x", SystemFonts.DefaultFont);
             DialogResult answer = (DialogResult)Enum.Parse(typeof(DialogResult), args[0]);
             new Thread(() =>
             {

@@ -19,7 +19,8 @@ namespace Internet_Update.Tests
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string Older = Path.Combine(Bin, "Internet_Update.exe");
         static readonly string Newer = Path.Combine(Bin, "Internet_Update.Tests.exe");
-        static readonly string Served = Path.Combine(Path.GetTempPath(), "Internet_Update.Tests", "server");
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "Internet_Update.Tests");
+        static readonly string Served = Path.Combine(Root, "server");
         static readonly string Proxy = StartServer();
         static readonly string NoProxy = "http://127.0.0.1:" + FreePort();
 
@@ -34,6 +35,10 @@ namespace Internet_Update.Tests
 
         static string StartServer()
         {
+            if (Directory.Exists(Root))
+            {
+                Directory.Delete(Root, true);
+            }
             string port = FreePort().ToString();
             new Thread(() => UpdateServer.Program.Main(new[] { Served, port })) { IsBackground = true }.Start();
             for (int i = 0; i < 50 && !new TcpClient().ConnectAsync("127.0.0.1", int.Parse(port)).ContinueWith(t => !t.IsFaulted).Result; i++)
@@ -68,7 +73,7 @@ namespace Internet_Update.Tests
         /// <summary>A new installation: Internet_Update.exe with the Child exe beside it.</summary>
         static string Install()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "Internet_Update.Tests", Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             foreach (string file in Directory.GetFiles(Bin).Where(f => Path.GetFileName(f).StartsWith("Internet_Update") || Path.GetFileName(f).StartsWith("System.")))
             {
