@@ -12,7 +12,7 @@ namespace Internet_Update.Tests
     /// installation: it writes the .NET Framework version into the registry that MONO_REGISTRY_PATH names,
     /// runs Program.Main with the given arguments, answers every question with the given answer, and
     /// prints the windows it saw and what DownloadList ended with.
-    /// Arguments: ANSWER DOTNET_VERSION [PRODUCT_CODE ...]
+    /// Arguments: ANSWER DOTNET_VERSION [PRODUCT_CODE ... | DownloadDotNet]
     /// </summary>
     static class Child
     {
@@ -39,6 +39,13 @@ namespace Internet_Update.Tests
                     }
                 }
             }) { IsBackground = true }.Start();
+            if (args.Length > 2 && args[2] == "DownloadDotNet")
+            {
+                // The interactive start's .NET check alone: beside the main thread's first window, its
+                // question can crash libgdiplus under Mono.
+                typeof(Download).Assembly.GetType("Internet_Update.Program").GetMethod("DownloadDotNet").Invoke(null, new object[] { false });
+                return;
+            }
             typeof(Download).Assembly.EntryPoint.Invoke(null, new object[] { args.Skip(2).ToArray() });
         }
 

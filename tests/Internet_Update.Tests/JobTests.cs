@@ -90,6 +90,7 @@ namespace Internet_Update.Tests
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             };
             info.EnvironmentVariables["http_proxy"] = proxy;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -109,7 +110,9 @@ namespace Internet_Update.Tests
             {
                 StringBuilder output = new StringBuilder();
                 process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 process.StandardInput.Close();
                 for (int i = 0; !process.WaitForExit(100); i++)
                 {
@@ -182,7 +185,8 @@ namespace Internet_Update.Tests
             Run(dir, Proxy, "No", DotNet45, "1");
             Assert.Equal("installer", File.ReadAllText(Path.Combine(dir, "TempDownload", "DotNet.exe")));
 
-            Assert.Contains("shown: هشدار", Run(Install(), Proxy, "No", DotNet45, until: "shown: هشدار"));
+            Assert.Contains("shown: هشدار", Run(Install(), Proxy, "No", DotNet45, "DownloadDotNet"));
+            Assert.DoesNotContain("shown: هشدار", Run(Install(), Proxy, "No", DotNet48, "DownloadDotNet"));
         }
 
         [Fact]
