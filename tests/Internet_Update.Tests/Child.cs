@@ -11,12 +11,15 @@ namespace Internet_Update.Tests
     /// The tests start this exe in a folder of its own, beside a copy of Internet_Update.exe, as a user's
     /// installation: it writes the .NET Framework version into the registry that MONO_REGISTRY_PATH names,
     /// runs Program.Main with the given arguments, answers every question with the given answer, and
-    /// prints the windows it saw and what DownloadList ended with.
+    /// prints the windows it saw and what DownloadList ended with. It answers one window at a time, and a
+    /// message box only when no other window is open: under Mono, a modal window that closes on one thread
+    /// just as another thread's window closes can throw in WinForms and leave the program hanging.
     /// Arguments: ANSWER DOTNET_VERSION [PRODUCT_CODE ... | DownloadDotNet]
     /// </summary>
     static class Child
     {
         static readonly HashSet<Form> Seen = new HashSet<Form>();
+        static readonly HashSet<Form> Answered = new HashSet<Form>();
 
         static void Main(string[] args)
         {
@@ -29,10 +32,12 @@ namespace Internet_Update.Tests
                     Thread.Sleep(100);
                     try
                     {
-                        foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                        Form[] forms = Application.OpenForms.Cast<Form>().ToArray();
+                        foreach (Form form in forms.Where(f => Seen.Add(f)))
                         {
-                            Answer(form, answer);
+                            Console.WriteLine("shown: " + form.Text);
                         }
+                        forms.FirstOrDefault(f => Answer(f, answer, forms.Length));
                     }
                     catch (InvalidOperationException)
                     {
@@ -49,24 +54,20 @@ namespace Internet_Update.Tests
             typeof(Download).Assembly.EntryPoint.Invoke(null, new object[] { args.Skip(2).ToArray() });
         }
 
-        static void Answer(Form form, DialogResult answer)
+        static bool Answer(Form form, DialogResult answer, int openForms)
         {
             DownloadList list = form as DownloadList;
-            if (Seen.Contains(form) || (list != null && list.Downloads.Any(d => d.Message == "در انتظار برای دانلود" || d.Message == "در حال دانلود...")))
+            if (form is GetDataFromServer || Answered.Contains(form) || (list == null ? openForms > 1 : list.Downloads.Any(d => d.Message == "در انتظار برای دانلود" || d.Message == "در حال دانلود...")))
             {
-                return;
+                return false;
             }
-            Seen.Add(form);
-            Console.WriteLine("shown: " + form.Text);
-            if (form is GetDataFromServer)
-            {
-                return;
-            }
+            Answered.Add(form);
             foreach (Download download in list?.Downloads ?? new List<Download>())
             {
                 Console.WriteLine(download.Name + ": " + download.Message);
             }
             form.Invoke(new Action(() => { form.DialogResult = answer; }));
+            return true;
         }
     }
 }

@@ -126,6 +126,7 @@ namespace Internet_Update.Tests
                     }
                 }
                 process.WaitForExit();
+                Assert.True(until != null || process.ExitCode == 0, "Internet_Update ended with " + process.ExitCode + ":\n" + output);
                 return output.ToString();
             }
         }
