@@ -299,8 +299,8 @@ namespace Internet_Update
                     response.KeepAlive = false;
                     response.Method = "HEAD";
                     HttpWebResponse response2 = response.GetResponse() as HttpWebResponse;
-                    num = int.Parse(response2.Headers.Get("Content-Length"));
                     response2.Close();
+                    num = int.Parse(response2.Headers.Get("Content-Length"));
                     this._RemoteSize = new int?(num);
                 }
                 catch (Exception exception)
@@ -308,7 +308,7 @@ namespace Internet_Update
                     try
                     {
                         WebClient client = new WebClient();
-                        client.OpenRead(this.URL);
+                        client.OpenRead(this.URL).Close();
                         num = Convert.ToInt32(client.ResponseHeaders["Content-Length"]);
                         this._RemoteSize = new int?(num);
                         client.Dispose();

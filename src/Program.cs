@@ -31,10 +31,14 @@ namespace Internet_Update
             Process[] allprocess = Process.GetProcesses(); // Sets all currently running processes as an array
             foreach (var item in allprocess)
             {
-                if (item.ProcessName == Process.GetCurrentProcess().ProcessName && item.Id != Process.GetCurrentProcess().Id)
+                try
                 {
-                    item.Kill();
+                    if (item.ProcessName == Process.GetCurrentProcess().ProcessName && item.Id != Process.GetCurrentProcess().Id)
+                    {
+                        item.Kill();
+                    }
                 }
+                catch (Exception) { } // the process ended after the list was taken
             }
 
             try //Check Updater Is Lastest or Not
@@ -234,7 +238,8 @@ namespace Internet_Update
                                 {
                                     RegistryKey subVersionKeyKey = versionKey.OpenSubKey(subVersionKey);
                                     version = (string)subVersionKeyKey.GetValue("Version", "");
-                                    if (version != "" && version.Length > 2 && version.Substring(0, 3).CompareTo("4.6.1") >= 0)
+                                    // 4.6.1 writes its Version as 4.6.01055 or later, 4.6 as 4.6.00081.
+                                    if (version != "" && version.Length > 2 && version.CompareTo("4.6.01") >= 0)
                                     {
                                         return true;
                                     }

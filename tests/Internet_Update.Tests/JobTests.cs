@@ -16,6 +16,7 @@ namespace Internet_Update.Tests
     {
         const string DotNet48 = "4.8.04084";
         const string DotNet45 = "4.5.51209";
+        const string DotNet462 = "4.6.01590";
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string Older = Path.Combine(Bin, "Internet_Update.exe");
         static readonly string Newer = Path.Combine(Bin, "Internet_Update.Tests.exe");
@@ -188,6 +189,7 @@ namespace Internet_Update.Tests
 
             Assert.Contains("shown: هشدار", Run(Install(), Proxy, "No", DotNet45, "DownloadDotNet"));
             Assert.DoesNotContain("shown: هشدار", Run(Install(), Proxy, "No", DotNet48, "DownloadDotNet"));
+            Assert.DoesNotContain("shown: هشدار", Run(Install(), Proxy, "No", DotNet462, "DownloadDotNet"));
         }
 
         [Fact]
