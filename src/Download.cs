@@ -5,7 +5,6 @@ namespace Internet_Update
     using System.IO;
     using System.Linq;
     using System.Net;
-    using System.Runtime.InteropServices;
     using System.Threading;
     using System.Windows.Forms;
 
@@ -16,7 +15,7 @@ namespace Internet_Update
         private string _Name = "";
         private int? _RemoteSize;
         private string _URL = "";
-        private System.Net.WebClient webClient = new System.Net.WebClient();
+        private WebClient webClient = new WebClient();
 
         public Download(string Name, string URL)
         {
@@ -184,40 +183,38 @@ namespace Internet_Update
 
         internal static bool MarkPending(List<Download> downloads)
         {
-            int num = 0;
-            List<Thread> list2 = new List<Thread>();
+            List<Thread> threads = new List<Thread>();
             foreach (Download item in downloads)
             {
-                num++;
                 Thread thread = new Thread(delegate ()
                 {
                     item.RemoteSize(false);
                 });
-                list2.Add(thread);
+                threads.Add(thread);
                 thread.IsBackground = true;
                 thread.Start();
             }
-            foreach (Thread thread2 in list2)
+            foreach (Thread thread in threads)
             {
-                thread2.Join();
+                thread.Join();
             }
-            bool flag = false;
-            foreach (Download download2 in downloads)
+            bool pending = false;
+            foreach (Download download in downloads)
             {
                 try
                 {
-                    if ((download2.LocalSize(false) <= 0) || ((download2.RemoteSize(false) != download2.LocalSize(false)) && (download2.RemoteSize(false) > 0)))
+                    if ((download.LocalSize(false) <= 0) || ((download.RemoteSize(false) != download.LocalSize(false)) && (download.RemoteSize(false) > 0)))
                     {
-                        download2.Message = "در انتظار برای دانلود";
-                        download2.StatusImage = Internet_Update.Properties.Resources.pending.ToBitmap();
-                        flag = true;
+                        download.Message = "در انتظار برای دانلود";
+                        download.StatusImage = Properties.Resources.pending.ToBitmap();
+                        pending = true;
                     }
                 }
                 catch
                 {
                 }
             }
-            return flag;
+            return pending;
         }
 
         public System.Drawing.Image StatusImage { get; set; }
@@ -249,9 +246,9 @@ namespace Internet_Update
                     return this._LocalSize.Value;
                 }
                 string path = Path.Combine(Application.StartupPath, this._Name);
-                if (System.IO.File.Exists(path))
+                if (File.Exists(path))
                 {
-                    this._LocalSize = new int?(System.IO.File.ReadAllBytes(path).Length);
+                    this._LocalSize = File.ReadAllBytes(path).Length;
                     return this._LocalSize.Value;
                 }
                 else
@@ -272,7 +269,7 @@ namespace Internet_Update
 
         internal int RemoteSize(bool ThrowException)
         {
-            int num;
+            int size;
             try
             {
                 if (!UpdateToLastVersion.IsConnected)
@@ -292,16 +289,16 @@ namespace Internet_Update
                 {
                     return this._RemoteSize.Value;
                 }
-                num = 0;
+                size = 0;
                 try
                 {
-                    HttpWebRequest response = WebRequest.Create(this.URL) as HttpWebRequest;
-                    response.KeepAlive = false;
-                    response.Method = "HEAD";
-                    HttpWebResponse response2 = response.GetResponse() as HttpWebResponse;
-                    response2.Close();
-                    num = int.Parse(response2.Headers.Get("Content-Length"));
-                    this._RemoteSize = new int?(num);
+                    HttpWebRequest request = WebRequest.Create(this.URL) as HttpWebRequest;
+                    request.KeepAlive = false;
+                    request.Method = "HEAD";
+                    HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+                    response.Close();
+                    size = int.Parse(response.Headers.Get("Content-Length"));
+                    this._RemoteSize = size;
                 }
                 catch (Exception exception)
                 {
@@ -309,16 +306,16 @@ namespace Internet_Update
                     {
                         WebClient client = new WebClient();
                         client.OpenRead(this.URL).Close();
-                        num = Convert.ToInt32(client.ResponseHeaders["Content-Length"]);
-                        this._RemoteSize = new int?(num);
+                        size = Convert.ToInt32(client.ResponseHeaders["Content-Length"]);
+                        this._RemoteSize = size;
                         client.Dispose();
                     }
                     catch (Exception exception2)
                     {
-                        System.IO.File.WriteAllLines(Application.StartupPath + "/log.txt", new string[] { exception2.Message, this.URL, exception.Message });
+                        File.WriteAllLines(Application.StartupPath + "/log.txt", new string[] { exception2.Message, this.URL, exception.Message });
                         throw new Exception("مشکلی در دریافت حجم فایل از سرور رخ داده\r\n" + exception2.Message + "\r\n" + exception.Message);
                     }
-                    System.IO.File.WriteAllLines(Application.StartupPath + "/log.txt", new string[] { exception.Message });
+                    File.WriteAllLines(Application.StartupPath + "/log.txt", new string[] { exception.Message });
                 }
             }
             catch
@@ -330,7 +327,7 @@ namespace Internet_Update
                 }
                 return 0;
             }
-            return num;
+            return size;
         }
 
         public void Update()
@@ -372,17 +369,17 @@ namespace Internet_Update
             string path = Path.Combine(Application.StartupPath, this.Name);
             try
             {
-                if (System.IO.File.Exists(path))
+                if (File.Exists(path))
                 {
-                    System.IO.File.Delete(path);
+                    File.Delete(path);
                 }
-                System.IO.File.Move(fileName, path);
+                File.Move(fileName, path);
             }
             catch (Exception exception)
             {
                 try
                 {
-                    System.IO.File.Replace(fileName, path, null);
+                    File.Replace(fileName, path, null);
                 }
                 catch (Exception exception2)
                 {
