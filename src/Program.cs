@@ -14,7 +14,7 @@ namespace Internet_Update
     static class Program
     {
         public static string KeyName = @"HKEY_CURRENT_USER\Software\Telvebex";
-        public static string keyValue = "NextUpdateMessageShow";
+        public static string ValueName = "NextUpdateMessageShow";
         public static List<Download> lst = null;
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace Internet_Update
                 download.IsBackground = false;
                 download.Start();
 
-                if (GetDate(KeyName, keyValue) <= DateTime.Now)
+                if (GetDate(KeyName, ValueName) <= DateTime.Now)
                 {
                     foreach (var item in apps)
                     {
@@ -182,12 +182,12 @@ namespace Internet_Update
             else if (downloadNeeded)
                 for (int i = 0; i < 7; i++)
                 {
-                    if (DwnloadDotnetFramWork())
+                    if (DownloadDotNetFramework())
                         break;
                 }
         }
 
-        private static bool DwnloadDotnetFramWork()
+        private static bool DownloadDotNetFramework()
         {
             try
             {
@@ -223,8 +223,7 @@ namespace Internet_Update
             // Opens the registry key for the .NET Framework entry. 
             try
             {
-                RegistryKey localKey = Registry.LocalMachine;
-                using (RegistryKey ndpKey = localKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+                using (RegistryKey ndpKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
 
                 {
                     foreach (string versionKeyName in ndpKey.GetSubKeyNames())

@@ -64,7 +64,7 @@ namespace Internet_Update
                     }
                     if (!showMessage && MessageBox.Show("نسخه جدید " + fileName + " آماده است. آیا مایل به به روز رسانی آن هستید؟", "به روز رسانی", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign) != DialogResult.Yes)
                     {
-                        Program.SetDate(Program.KeyName, Program.keyValue, DateTime.Now.AddDays(1));
+                        Program.SetDate(Program.KeyName, Program.ValueName, DateTime.Now.AddDays(1));
                         continue;
                     }
                     string tempPath = Path.Combine(Application.StartupPath, "TempDownload");
