@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Internet_Update.Tests
 {
-    public class JobTests
+    public class UpdaterTests
     {
         const string DotNet48 = "4.8.04084";
         const string DotNet45 = "4.5.51209";
